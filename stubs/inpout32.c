@@ -2,7 +2,8 @@
    behind it, for machines without either. Built by 002_part/VelvirexEcRw.csproj as inpout32.dll.so.
    Port 108 (0x6C): command 0x80 read / 0x81 write; status bit 0 output buffer full (input never full).
    Port 104 (0x68): address, then the value to write, or the value read.
-   EC RAM: 256 bytes in the file $EC_RAM_FILE (default ec_ram.bin in the working directory). */
+   EC RAM: 256 bytes in the file $EC_RAM_FILE (default ec_ram.bin in the working directory).
+   With $EC_BUSY set, the EC stays busy: status bit 1 (input buffer full) never clears. */
 #include <stdio.h>
 #include <stdlib.h>
 
@@ -33,7 +34,7 @@ void Out32(unsigned int port, unsigned int data)
 
 unsigned char Inp32(unsigned int port)
 {
-    if (port == 108) return outputFull;
+    if (port == 108) return outputFull | (getenv("EC_BUSY") ? 0x02 : 0);
     if (port == 104) { outputFull = 0; return output; }
     return 0xFF;
 }

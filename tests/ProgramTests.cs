@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using QuanoLia;
 using Xunit;
 
@@ -23,6 +24,25 @@ public class ProgramTests
         File.Delete("ec_ram.bin");
         Assert.Equal("", Run("0x10", "0x5A"));
         Assert.Equal(0x5A, new VelvirexEcRw().EcReadByte(0x10));
+    }
+
+    // The stand-in EC stays busy while EC_BUSY is set in the process's native environment.
+    [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+    [DllImport("libc")] static extern int unsetenv(string name);
+
+    [Fact]
+    public void FailsWhenTheEcStaysBusy()
+    {
+        File.Delete("ec_ram.bin");
+        var ec = new VelvirexEcRw();
+        setenv("EC_BUSY", "1", 1);
+        try
+        {
+            Assert.False(ec.EcWriteByte(0x10, 0x5A));
+            Assert.Equal(0xFF, ec.EcReadByte(0x10));
+        }
+        finally { unsetenv("EC_BUSY"); }
+        Assert.Equal(0, ec.EcReadByte(0x10));
     }
 
     [Theory]

@@ -26,6 +26,8 @@ namespace QuanoLia
                 Data = (Inp32(EC_COMMAND) & 0x02);
                 count++;
             } while (Data == 0x02 && count < OEMEC_TIME_OUT);
+            if (Data == 0x02)
+                throw new TimeoutException("EC input buffer stays full");
         }
 
         private void WaitECOutPutBufferEmpty()
@@ -37,6 +39,8 @@ namespace QuanoLia
                 Data = (Inp32(EC_COMMAND) & 0x01);
                 count++;
             } while (Data == 0 && count < OEMEC_TIME_OUT);
+            if (Data == 0)
+                throw new TimeoutException("EC output buffer stays empty");
         }
 
         public byte Ec_Read(byte Address)
