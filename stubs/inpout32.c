@@ -1,5 +1,5 @@
 /* Stand-in for inpout32.dll (the Windows port I/O driver) and the laptop's embedded controller (EC)
-   behind it, for machines without either. Built by 002_part/VelvirexEcRw.csproj as inpout32.dll.so.
+   behind it, for machines without either. Built by src/VelvirexEcRw/VelvirexEcRw.csproj as inpout32.dll.so.
    Port 108 (0x6C): command 0x80 read / 0x81 write; status bit 0 output buffer full, bit 1 input
    buffer full (only while $EC_BUSY is set: the EC stays busy).
    Port 104 (0x68): address, then the value to write, or the value read.
