@@ -30,7 +30,7 @@ namespace QuanoLia
                 throw new TimeoutException("EC input buffer stays full");
         }
 
-        private void WaitECOutPutBufferEmpty()
+        private void WaitECOutputBufferFull()
         {
             int Data = 0x02;
             int count = 0;
@@ -51,7 +51,7 @@ namespace QuanoLia
                 Out32(EC_COMMAND, 0x80);
                 WaitECInputBufferEmpty();
                 Out32(EC_DATA, Address);
-                WaitECOutPutBufferEmpty();
+                WaitECOutputBufferFull();
                 return Inp32(EC_DATA);
             }
             catch (Exception ex)
