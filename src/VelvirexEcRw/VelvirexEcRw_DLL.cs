@@ -61,14 +61,14 @@ namespace QuanoLia
             }
         }
 
-        public bool Ec_Wrtie(byte PortAddress, byte Data)
+        public bool Ec_Wrtie(byte Address, byte Data)
         {
             try
             {
                 WaitECInputBufferEmpty();
                 Out32(EC_COMMAND, 0x81);
                 WaitECInputBufferEmpty();
-                Out32(EC_DATA, PortAddress);
+                Out32(EC_DATA, Address);
                 WaitECInputBufferEmpty();
                 Out32(EC_DATA, Data);
                 return true;
