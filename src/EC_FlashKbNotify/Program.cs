@@ -31,9 +31,9 @@ namespace EcFlashNotify
 
 
             var firstNum = args[0].Substring(2);
-            var writeValue = int.TryParse(firstNum, NumberStyles.HexNumber, null, out int tempInt);
+            var isParsed = int.TryParse(firstNum, NumberStyles.HexNumber, null, out int tempInt);
             
-            if (!writeValue)
+            if (!isParsed)
             {
                 System.Console.WriteLine("The first argument is not a valid hexadecimal integer");
                 return;
@@ -42,9 +42,9 @@ namespace EcFlashNotify
             
 
             var secondNum = args[1].Substring(2);
-            writeValue = int.TryParse(secondNum, NumberStyles.HexNumber, null, out tempInt);
+            isParsed = int.TryParse(secondNum, NumberStyles.HexNumber, null, out tempInt);
 
-            if (!writeValue)
+            if (!isParsed)
             {
                 System.Console.WriteLine("The second argument is not a valid hexadecimal integer");
                 return;
