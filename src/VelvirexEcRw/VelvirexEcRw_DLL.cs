@@ -66,7 +66,7 @@ namespace QuanoLia
             try
             {
                 WaitECInputBufferEmpty();
-                Out32(EC_COMMAND, 0x81);
+                Out32(EC_COMMAND, (uint)EC_COMMAND_WRITE);
                 WaitECInputBufferEmpty();
                 Out32(EC_DATA, Address);
                 WaitECInputBufferEmpty();
